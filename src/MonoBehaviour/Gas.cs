@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Gas : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+        
+    }
+}
