@@ -567,7 +567,7 @@ public class Scene
 				if(i==0&&j==0)
 					continue;
 				MatterGrid nearMg=MainGame.Instance.Scene.GetGrid(x+i,y+j);
-				if(nearMg!=null)
+				if(nearMg!=null&&nearMg.GetSolidVolume()<1)
 				{
 					for(int k=0;k<gassMatter.Count;k++)
 					{
