@@ -86,14 +86,9 @@ namespace UnityEngine
     {
         public Vector3[] vertices;
         public Color32[] colors32;
-        int[] indices;
-        MeshTopology topology;
+        public int[] indices;
 
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
-        {
-            this.indices = indices;
-            this.topology = topology;
-        }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { this.indices = indices; }
 
         // Hands the mesh to the graphics card; nothing is drawn here.
         public void UploadMeshData(bool markNoLongerReadable) { }
@@ -123,12 +118,10 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width, height;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class ParticleSystem : Component
@@ -163,19 +156,15 @@ namespace UnityEngine
             {
                 string relative = Path.GetRelativePath(root, file).Replace('\\', '/');
                 if (Path.ChangeExtension(relative, null) != path) continue;
-                byte[] bytes = File.ReadAllBytes(file);
                 Object asset;
                 if (Path.GetExtension(file).ToLowerInvariant() == ".png")
-                    asset = new Texture2D(BigEndian(bytes, 16), BigEndian(bytes, 20));
+                    asset = new Texture2D();
                 else
-                    asset = new TextAsset { bytes = bytes };
+                    asset = new TextAsset { bytes = File.ReadAllBytes(file) };
                 asset.name = Path.GetFileNameWithoutExtension(relative);
                 if (asset is T found) return found;
             }
             return null;
         }
-
-        // A PNG's width and height stand in its header.
-        static int BigEndian(byte[] b, int at) { return b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]; }
     }
 }

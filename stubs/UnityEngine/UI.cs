@@ -54,12 +54,10 @@ namespace UnityEngine.UI
 
     public class RawImage : MonoBehaviour
     {
-        public float alpha = 1;
-
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
-        // Nothing is drawn: the alpha takes its end value at once.
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { this.alpha = alpha; }
+        // Nothing is drawn, so there is nothing to fade.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
     }
 
     public class Button : MonoBehaviour
