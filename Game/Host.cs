@@ -135,7 +135,8 @@ public static class Host
             + (actor.noO2damage.activeSelf ? " no-oxygen" : "");
         s.AppendFormat(CultureInfo.InvariantCulture, "player ({0:0.00}, {1:0.00}), HP bar {2:0.0}, warnings:{3}\n",
             p.x, p.y, actor.hpdamage.transform.localScale.x, warnings == "" ? " none" : warnings);
-        foreach (var fire in UnityEngine.Object.FindObjectsOfType<GouHuo>())
+        GouHuo[] fires = UnityEngine.Object.FindObjectsOfType<GouHuo>();
+        foreach (var fire in fires)
             s.AppendFormat(CultureInfo.InvariantCulture, "bonfire in cell ({0}, {1}), emission rate {2:0.0}\n",
                 (int)fire.transform.position.x, (int)fire.transform.position.y, fire.fireps.emission.rateOverTime);
 
@@ -170,7 +171,7 @@ public static class Host
                 var cell = main.Scene.GetGrid(x, y);
                 cells[x, y] = cell.SolidMatter.Count > 0 ? '#' : cell.GasMatter.Count > 0 ? '.' : ' ';
             }
-        foreach (var fire in UnityEngine.Object.FindObjectsOfType<GouHuo>())
+        foreach (var fire in fires)
             Mark(cells, fire.transform.position, 'F');
         Mark(cells, p, 'P');
         for (int y = height - 1; y >= 0; y--)

@@ -243,7 +243,7 @@ public class JobTests
         Host.Wait(0.1f);
         Main.Scene.AddShiTou(1, 1);
         Host.Wait(0.2f);
-        MatterGridBehaviour mixed = Tile(1, 1), air = Tile(5, 2), ice = Tile(5, 2);
+        MatterGridBehaviour mixed = Tile(1, 1), air = Tile(5, 2);
         Assert.True(mixed.Solid.activeSelf && mixed.collider.enabled);
         Assert.Equal(1f, mixed.Solid.transform.localScale.y, 3);
         Assert.Equal("carbon", mixed.solidM.GetTexture("_MainTex0").name);
