@@ -154,6 +154,16 @@ public class JobTests
         Assert.Equal(1, (int)fire.transform.position.y);
     }
 
+    // How much one burn of the bonfire in (2, 1) warms its neighbour (3, 1), with only this much oxygen about.
+    static float Heat(GouHuo fire, float oxygen)
+    {
+        StripOxygen();
+        AddGas(Cell(2, 1), "氧气", oxygen);
+        float before = Cell(3, 1).Temperature;
+        fire.UpdateWrap(0.1f);
+        return Cell(3, 1).Temperature - before;
+    }
+
     [Fact]
     public void BonfireBurnsOxygenIntoCo2OrCoAndGoesOutWithoutIt()
     {
@@ -167,6 +177,10 @@ public class JobTests
         Assert.True(Cell(2, 1).GetMatterTypeMass("二氧化碳") > 0);
         Assert.True(Cell(2, 1).Temperature > 20);
         Assert.Equal(0f, Total(c => c.GetMatterTypeMass("一氧化碳")));
+
+        // Slightly short of oxygen, the little fuel burnt to CO gives half heat, the rest full: nearly the heat of enough oxygen.
+        float full = Heat(fire, 0.02f);
+        Assert.InRange(Heat(fire, 0.0095f) / full, 0.95f, 1f);
 
         StripOxygen();
         AddGas(Cell(2, 1), "氧气", 0.003f);

@@ -49,7 +49,7 @@ public class RuleTests
     {
         foreach (Matter.MatterState state in System.Enum.GetValues(typeof(Matter.MatterState)))
             Assert.Equal(state, Matter.ConvertStateFromString(Matter.ConvertStateToString(state)));
-        Assert.Equal(Gas, Matter.ConvertStateFromString("gas"));
+        Assert.Equal(Gas, Matter.ConvertStateFromString("Gas"));
         Assert.Equal(Liquid, Matter.ConvertStateFromString("Liquid"));
         Assert.Equal(Solid, Matter.ConvertStateFromString("plasma"));
     }
@@ -85,6 +85,11 @@ public class RuleTests
         Assert.Equal(Solid, ice.currentMatterState);
         Assert.Equal(0.5f, ice.Mass, 3);
         Assert.Equal(0f, ice.Temperature);
+        // A liquid below its boiling point warms towards it.
+        var water = Make("水", 1, 20, Liquid);
+        Assert.Null(water.EnergyChange(42, water.BuildSegment(true)));
+        Assert.Equal(30f, water.Temperature, 3);
+        Assert.Equal(Liquid, water.currentMatterState);
     }
 
     [Fact]

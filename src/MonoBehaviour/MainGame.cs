@@ -127,7 +127,7 @@ public class MainGame : MonoBehaviour
         var x = (int)position.x;
         var y = (int)position.y;
 
-        if (x > 0 && x < _scene.SceneWidth && y > 0 && y < _scene.SceneHeight)
+        if (x >= 0 && x < _scene.SceneWidth && y >= 0 && y < _scene.SceneHeight)
         {
             return _grids[x, y];
         }

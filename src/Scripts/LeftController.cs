@@ -170,7 +170,7 @@ public class LeftController : MonoBehaviour {
             }
         }
         //up
-        if (touch.phase == TouchPhase.Ended) {
+        if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) {
             if (touch.fingerId == moveFingerID) {
                 fingeUpTime = Time.time;
                 moveFingerID = -1;

@@ -83,7 +83,7 @@ class GouHuo : SceneObject
             var other = apower - realf;
             grid.AddMatter(new Matter() { currentMatterState = Matter.MatterState.Gas, Mass = realf*0.028f, matterType = MatterTypeConfig.AllMatters["一氧化碳"],  Temperature = _temperature });
             grid.AddMatter(new Matter() { currentMatterState = Matter.MatterState.Gas, Mass = other*0.044f, matterType = MatterTypeConfig.AllMatters["二氧化碳"],  Temperature = _temperature });
-            AddEnegy(Creliang * realf + Creliang*0.5f* other);
+            AddEnegy(Creliang*0.5f* realf + Creliang * other);
         }
         else if(last > var/2)//氧气严重不足
         {

@@ -45,7 +45,7 @@ public class Scene
 			bool lockAir = node.Attributes["LockAir"] == null? false : bool.Parse(node.Attributes["LockAir"].Value);
 			
 			MatterGrid tg = re.grids[x,y];
-			float temperature = float.Parse(node.Attributes["Temperature"].Value);
+			float temperature = float.Parse(node.Attributes["Temperature"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			tg.SetAllMatterTemperature(temperature);
 			tg.CannotDig = cannotDig;
 			tg.LockTemperature = lockTemperature;
@@ -58,7 +58,7 @@ public class Scene
 			foreach(XmlNode mm in matters)
 			{
 				string name = mm.Attributes["Name"].Value;
-				float mass = float.Parse(mm.Attributes["Mass"].Value);
+				float mass = float.Parse(mm.Attributes["Mass"].Value, System.Globalization.CultureInfo.InvariantCulture);
 				string currentMatterState = mm.Attributes["MatterState"].Value;
 				
 				Matter addMatter = new Matter();
@@ -104,7 +104,7 @@ public class Scene
 			for(int j=0;j<grids.GetLength(1);j++)
 			{
 				writer.WriteStartElement("OneGrid");
-				writer.WriteAttributeString("Temperature",grids[i,j].Temperature.ToString());
+				writer.WriteAttributeString("Temperature",grids[i,j].Temperature.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				writer.WriteAttributeString("x",i.ToString());
 				writer.WriteAttributeString("y",j.ToString());
 				writer.WriteAttributeString("LockTemperature",grids[i,j].LockTemperature.ToString());
@@ -116,7 +116,7 @@ public class Scene
 					Matter m = matters[k];
 					writer.WriteStartElement("Matter");
 					writer.WriteAttributeString("Name",m.matterType.Name);
-					writer.WriteAttributeString("Mass",m.Mass.ToString());
+					writer.WriteAttributeString("Mass",m.Mass.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					writer.WriteAttributeString("MatterState",Matter.ConvertStateToString(m.currentMatterState));
 					writer.WriteEndElement();
 				}

@@ -227,7 +227,7 @@ public class MatterGrid
                     SolidMatter.Add(m);
                     SolidMatterByMassShowPriority.Add(m);
                     SortByMeltingPointMinMax(SolidMatter);
-                    SolidMatterByMassShowPriority.Sort((a, b) => (int)((b.matterType.ShowPriority * b.Mass) - (a.matterType.ShowPriority * a.Mass)));
+                    SolidMatterByMassShowPriority.Sort((a, b) => (b.matterType.ShowPriority * b.Mass).CompareTo(a.matterType.ShowPriority * a.Mass));
                 }
                 break;
             case Matter.MatterState.Liquid:
@@ -406,6 +406,7 @@ public class MatterGrid
                     AddMatter(matter2);
                     _dirty = true;
                 }
+                _dirty = true;
                 return 0f;
             }
         }
@@ -456,6 +457,7 @@ public class MatterGrid
                     matter2.Mass = dMass;
                     AddMatter(matter2);
                 }
+                _dirty = true;
                 return 0f;
             }
         }
@@ -517,6 +519,7 @@ public class MatterGrid
                     matter2.Mass = dMass;
                     AddMatter(matter2);
                 }
+                _dirty = true;
                 return 0f;
             }
         }
@@ -569,15 +572,16 @@ public class MatterGrid
                     matter2.Mass = dMass;
                     AddMatter(matter2);
                 }
+                _dirty = true;
                 return 0f;
             }
         }
     }
 
-    private readonly static Comparison<Matter> SortByMeltingPointMinMaxF = (a, b) => (int)(a.matterType.MeltingPoint - b.matterType.MeltingPoint);
-    private readonly static Comparison<Matter> SortByMeltingPointMaxMinF = (a, b) => (int)(b.matterType.MeltingPoint - a.matterType.MeltingPoint);
-    private readonly static Comparison<Matter> SortByBoilingPointMinMaxF = (a, b) => (int)(a.matterType.BoilingPoint - b.matterType.BoilingPoint);
-    private readonly static Comparison<Matter> SortByBoilingPointMaxMinF = (a, b) => (int)(b.matterType.BoilingPoint - a.matterType.BoilingPoint);
+    private readonly static Comparison<Matter> SortByMeltingPointMinMaxF = (a, b) => a.matterType.MeltingPoint.CompareTo(b.matterType.MeltingPoint);
+    private readonly static Comparison<Matter> SortByMeltingPointMaxMinF = (a, b) => b.matterType.MeltingPoint.CompareTo(a.matterType.MeltingPoint);
+    private readonly static Comparison<Matter> SortByBoilingPointMinMaxF = (a, b) => a.matterType.BoilingPoint.CompareTo(b.matterType.BoilingPoint);
+    private readonly static Comparison<Matter> SortByBoilingPointMaxMinF = (a, b) => b.matterType.BoilingPoint.CompareTo(a.matterType.BoilingPoint);
 
     /// <summary>
     /// 熔点从低到高排

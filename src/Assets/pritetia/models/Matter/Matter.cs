@@ -64,7 +64,7 @@ public class Matter
         switch (str)
         {
             case "气体":
-            case "gas":
+            case "Gas":
                 return MatterState.Gas;
             case "气液混合":
             case "LiquidAndGas":
@@ -288,7 +288,7 @@ public class Matter
                 case MatterState.Liquid:
                     {
                         UnityEngine.Vector2 point1 = new UnityEngine.Vector2(0, Temperature);
-                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (Temperature - matterType.BoilingPoint), matterType.BoilingPoint);
+                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (matterType.BoilingPoint - Temperature), matterType.BoilingPoint);
                         UnityEngine.Vector2 point3 = new UnityEngine.Vector2(point2.x + matterType.HeatOfGasification * Mass, matterType.BoilingPoint);
                         UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (1e6f*10f - point2.y), 1e6f * 10f);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
