@@ -404,7 +404,6 @@ public class MatterGrid
                     matter2.currentMatterState = Matter.MatterState.Liquid;
                     matter2.Mass = dMass;
                     AddMatter(matter2);
-                    _dirty = true;
                 }
                 _dirty = true;
                 return 0f;
