@@ -282,8 +282,8 @@ public class Scene
 
 		float amin=Mathf.Min(a.Temperature,b.Temperature);
 
-		float abrownian=sgasvolume/(agasvolume)*0.2f*dtime*( Mathf.Min(5,amin-(-273.15f))* 0.002f +1);
-		float bbrownian=sgasvolume/(bgasvolume)*0.2f*dtime*( Mathf.Min(5,amin-(-273.15f))* 0.002f +1);
+		float abrownian=sgasvolume/(agasvolume)*GlobalConst.BrownianMovement*dtime*( Mathf.Min(5,amin-GlobalConst.AbsoluteZero)* GlobalConst.BrownianMovementTemperature +1);
+		float bbrownian=sgasvolume/(bgasvolume)*GlobalConst.BrownianMovement*dtime*( Mathf.Min(5,amin-GlobalConst.AbsoluteZero)* GlobalConst.BrownianMovementTemperature +1);
 
 		if(a.GetGasPressure()>b.GetGasPressure())
 		{

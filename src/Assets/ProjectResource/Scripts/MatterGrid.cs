@@ -44,7 +44,7 @@ public class MatterGrid
     private float _averageSpecificHeat;
     private float _minMeltingPointOrBoilingPoint;
     private float _maxMeltingPointOrBoilingPoint;
-    private float _gasPressure = 101.325f;   // 气压
+    private float _gasPressure = GlobalConst.StandardPressure;   // 气压
 
     public event Action UpdateEvent;
 
@@ -265,7 +265,7 @@ public class MatterGrid
         var dt = dEnergy / (AverageSpecificHeat * _totalMass);
         var t = _temperature + dt;
 
-        if (t < -273.15f)
+        if (t < GlobalConst.AbsoluteZero)
         {
             Debug.Break();
         }
@@ -331,7 +331,7 @@ public class MatterGrid
 
     public void SetAllMatterTemperature(float temperature)
     {
-        if (temperature == -300)
+        if (temperature == GlobalConst.MinTemperature)
         {
             Debug.Break();
         }
@@ -356,8 +356,8 @@ public class MatterGrid
     private float MeltOrBoiling(float dEnergy)
     {
         if (
-            (SolidMatter.Count == 0 ? 10000000f : SolidMatter[0].matterType.MeltingPoint) <
-            (liquidMatterByBoil.Count == 0 ? 10000000f : liquidMatterByBoil[0].matterType.BoilingPoint)
+            (SolidMatter.Count == 0 ? GlobalConst.MaxTemperature : SolidMatter[0].matterType.MeltingPoint) <
+            (liquidMatterByBoil.Count == 0 ? GlobalConst.MaxTemperature : liquidMatterByBoil[0].matterType.BoilingPoint)
             )
         {
             if (SolidMatter[0].matterType.HeatOfFusion * SolidMatter[0].Mass < dEnergy)
@@ -470,8 +470,8 @@ public class MatterGrid
         var eae = Mathf.Abs(dEnergy);
 
         if (
-            (GasMatter.Count == 0 ? -300f : GasMatter[0].matterType.BoilingPoint) >
-            (liquidMatterByMelt.Count == 0 ? -300f : liquidMatterByMelt[0].matterType.MeltingPoint)
+            (GasMatter.Count == 0 ? GlobalConst.MinTemperature : GasMatter[0].matterType.BoilingPoint) >
+            (liquidMatterByMelt.Count == 0 ? GlobalConst.MinTemperature : liquidMatterByMelt[0].matterType.MeltingPoint)
             )
         {
             if (GasMatter[0].matterType.HeatOfGasification * GasMatter[0].Mass < eae)
@@ -634,12 +634,12 @@ public class MatterGrid
         _averageHeatTransferCoefficient = caht / _totalMass;
         _averageSpecificHeat = cpt / _totalMass;
         _minMeltingPointOrBoilingPoint = Mathf.Min(
-            (SolidMatter.Count == 0 ? 10000000f : SolidMatter[0].matterType.MeltingPoint),
-            (liquidMatterByBoil.Count == 0 ? 10000000f : liquidMatterByBoil[0].matterType.BoilingPoint)
+            (SolidMatter.Count == 0 ? GlobalConst.MaxTemperature : SolidMatter[0].matterType.MeltingPoint),
+            (liquidMatterByBoil.Count == 0 ? GlobalConst.MaxTemperature : liquidMatterByBoil[0].matterType.BoilingPoint)
             );
         _maxMeltingPointOrBoilingPoint = Mathf.Max(
-                    (liquidMatterByMelt.Count == 0 ? -300f : liquidMatterByMelt[0].matterType.MeltingPoint),
-                    (GasMatter.Count == 0 ? -300f : GasMatter[0].matterType.BoilingPoint)
+                    (liquidMatterByMelt.Count == 0 ? GlobalConst.MinTemperature : liquidMatterByMelt[0].matterType.MeltingPoint),
+                    (GasMatter.Count == 0 ? GlobalConst.MinTemperature : GasMatter[0].matterType.BoilingPoint)
                     );
         _gasPressure = GetGasPressure();
 
@@ -676,7 +676,7 @@ public class MatterGrid
             {
                 CalcDirty();
             }
-            if (_temperature == -300) Debug.Break();
+            if (_temperature == GlobalConst.MinTemperature) Debug.Break();
             return _temperature;
         }
     }
@@ -770,7 +770,7 @@ public class MatterGrid
             {
                 dense2 = 1f;
             }
-            var dMass = GasMatter[i].Mass * percent * (1f - dense2 * dir * 0.001f);
+            var dMass = GasMatter[i].Mass * percent * (1f - dense2 * dir * GlobalConst.BrownianMovementByDensity);
             if (float.IsNaN(dMass))
             {
                 Debug.LogError("Mass isNan");
@@ -862,7 +862,7 @@ public class MatterGrid
                 var segment1 = new MultiSegmentFunction.Segment
                 {
                     StartPoint = new Vector2(totalX, _temperature),
-                    EndPoint = new Vector2(totalX + (10000000f - _temperature) * TotalMass * AverageSpecificHeat, 10000000f)
+                    EndPoint = new Vector2(totalX + (GlobalConst.MaxTemperature - _temperature) * TotalMass * AverageSpecificHeat, GlobalConst.MaxTemperature)
                 };
                 segment.Add(segment1);
             }
@@ -900,7 +900,7 @@ public class MatterGrid
                 var segment3 = new MultiSegmentFunction.Segment
                 {
                     StartPoint = new Vector2(totalX, changeEnegy[changeEnegy.Count - 1].Temperature),
-                    EndPoint = new Vector2(totalX + (10000000f - changeEnegy[changeEnegy.Count - 1].Temperature) * TotalMass * AverageSpecificHeat, 10000000f)
+                    EndPoint = new Vector2(totalX + (GlobalConst.MaxTemperature - changeEnegy[changeEnegy.Count - 1].Temperature) * TotalMass * AverageSpecificHeat, GlobalConst.MaxTemperature)
                 };
                 segment.Add(segment3);
             }
@@ -943,7 +943,7 @@ public class MatterGrid
                 var segment1 = new MultiSegmentFunction.Segment
                 {
                     StartPoint = new Vector2(totalX, _temperature),
-                    EndPoint = new Vector2(totalX + (_temperature - -300f) * TotalMass * AverageSpecificHeat, -300f)
+                    EndPoint = new Vector2(totalX + (_temperature - GlobalConst.MinTemperature) * TotalMass * AverageSpecificHeat, GlobalConst.MinTemperature)
                 };
                 segment.Add(segment1);
             }
@@ -982,7 +982,7 @@ public class MatterGrid
                 var segment3 = new MultiSegmentFunction.Segment
                 {
                     StartPoint = new Vector2(totalX, changeEnegy[changeEnegy.Count - 1].Temperature),
-                    EndPoint = new Vector2(totalX + (changeEnegy[changeEnegy.Count - 1].Temperature - -300f) * TotalMass * AverageSpecificHeat, -300f)
+                    EndPoint = new Vector2(totalX + (changeEnegy[changeEnegy.Count - 1].Temperature - GlobalConst.MinTemperature) * TotalMass * AverageSpecificHeat, GlobalConst.MinTemperature)
                 };
                 segment.Add(segment3);
             }

@@ -242,11 +242,11 @@ public class Matter
         switch(currentMatterState)
         {
             case MatterState.Solid:
-                return Mass *  (Temperature - -273.15f) * matterType.SpecificHeat;
+                return Mass *  (Temperature - GlobalConst.AbsoluteZero) * matterType.SpecificHeat;
             case MatterState.Liquid:
-                return Mass *  (Temperature - -273.15f) * matterType.SpecificHeat + Mass * matterType.HeatOfFusion;
+                return Mass *  (Temperature - GlobalConst.AbsoluteZero) * matterType.SpecificHeat + Mass * matterType.HeatOfFusion;
             case MatterState.Gas:
-                return Mass *  (Temperature - -273.15f) * matterType.SpecificHeat + Mass * matterType.HeatOfFusion + Mass * matterType.HeatOfGasification;
+                return Mass *  (Temperature - GlobalConst.AbsoluteZero) * matterType.SpecificHeat + Mass * matterType.HeatOfFusion + Mass * matterType.HeatOfGasification;
         }
         return 0;
     }
@@ -279,7 +279,7 @@ public class Matter
                 case MatterState.Gas:
                     {
                         UnityEngine.Vector2 point1 = new UnityEngine.Vector2(0, Temperature);
-                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (1e6f * 10f - Temperature), 1e6f * 10f);
+                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (GlobalConst.MaxTemperature - Temperature), GlobalConst.MaxTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
@@ -290,7 +290,7 @@ public class Matter
                         UnityEngine.Vector2 point1 = new UnityEngine.Vector2(0, Temperature);
                         UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (matterType.BoilingPoint - Temperature), matterType.BoilingPoint);
                         UnityEngine.Vector2 point3 = new UnityEngine.Vector2(point2.x + matterType.HeatOfGasification * Mass, matterType.BoilingPoint);
-                        UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (1e6f*10f - point2.y), 1e6f * 10f);
+                        UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (GlobalConst.MaxTemperature - point2.y), GlobalConst.MaxTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
@@ -305,7 +305,7 @@ public class Matter
                         UnityEngine.Vector2 point3 = new UnityEngine.Vector2(point2.x + matterType.HeatOfFusion * Mass, matterType.MeltingPoint);
                         UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (matterType.BoilingPoint - matterType.MeltingPoint), matterType.BoilingPoint);
                         UnityEngine.Vector2 point5 = new UnityEngine.Vector2(point4.x + matterType.HeatOfGasification * Mass, matterType.BoilingPoint);
-                        UnityEngine.Vector2 point6 = new UnityEngine.Vector2(point5.x + matterType.SpecificHeat * Mass * (1e6f * 10f - point4.y), 1e6f * 10f);
+                        UnityEngine.Vector2 point6 = new UnityEngine.Vector2(point5.x + matterType.SpecificHeat * Mass * (GlobalConst.MaxTemperature - point4.y), GlobalConst.MaxTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
@@ -328,7 +328,7 @@ public class Matter
                         UnityEngine.Vector2 point3 = new UnityEngine.Vector2(point2.x + matterType.HeatOfGasification * Mass, matterType.BoilingPoint);
                         UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (matterType.BoilingPoint - matterType.MeltingPoint), matterType.MeltingPoint);
                         UnityEngine.Vector2 point5 = new UnityEngine.Vector2(point4.x + matterType.HeatOfFusion * Mass, matterType.MeltingPoint);
-                        UnityEngine.Vector2 point6 = new UnityEngine.Vector2(point5.x + matterType.SpecificHeat * Mass * (point4.y - -300), -300);
+                        UnityEngine.Vector2 point6 = new UnityEngine.Vector2(point5.x + matterType.SpecificHeat * Mass * (point4.y - GlobalConst.MinTemperature), GlobalConst.MinTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
@@ -343,7 +343,7 @@ public class Matter
                         UnityEngine.Vector2 point1 = new UnityEngine.Vector2(0, Temperature);
                         UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (Temperature - matterType.MeltingPoint), matterType.MeltingPoint);
                         UnityEngine.Vector2 point3 = new UnityEngine.Vector2(point2.x + matterType.HeatOfFusion * Mass, matterType.MeltingPoint);
-                        UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (point2.y - -300), -300);
+                        UnityEngine.Vector2 point4 = new UnityEngine.Vector2(point3.x + matterType.SpecificHeat * Mass * (point2.y - GlobalConst.MinTemperature), GlobalConst.MinTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
@@ -354,7 +354,7 @@ public class Matter
                 case MatterState.Solid:
                     {
                         UnityEngine.Vector2 point1 = new UnityEngine.Vector2(0, Temperature);
-                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (Temperature - -300f), -300f);
+                        UnityEngine.Vector2 point2 = new UnityEngine.Vector2(point1.x + matterType.SpecificHeat * Mass * (Temperature - GlobalConst.MinTemperature), GlobalConst.MinTemperature);
                         List<UnityEngine.Vector2> vs = new List<UnityEngine.Vector2>();
                         vs.Add(point1);
                         vs.Add(point2);
