@@ -38,8 +38,8 @@ public static class GlobalConst
 
     public static float GetAbsoluteShidu(float Temperature)
     {
-        var o2pre = 6.112f * (float)Math.Pow(Math.E, 17.67f * Temperature / (Temperature + 243.5f)) * 0.1f;
-        return GlobalConst.GetMassByGasPressure(o2pre, 18, Temperature, 1);
+        var vaporPressure = 6.112f * (float)Math.Pow(Math.E, 17.67f * Temperature / (Temperature + 243.5f)) * 0.1f;
+        return GlobalConst.GetMassByGasPressure(vaporPressure, 18, Temperature, 1);
     }
 
 

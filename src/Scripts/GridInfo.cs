@@ -37,10 +37,10 @@ public class GridInfo : MonoBehaviour {
             currentViews.Add(templete);
             templete.gameObject.SetActive(false);
         }
-	    StartCoroutine( Update1());	
+	    StartCoroutine( UpdateEverySecond());	
 	}
 	
-	IEnumerator  Update1() {
+	IEnumerator  UpdateEverySecond() {
         while(true){
             yield return new WaitForSeconds(1);
             SetInfo();

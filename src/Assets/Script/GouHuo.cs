@@ -51,8 +51,8 @@ class GouHuo : SceneObject
         var maxCost = CFireSpped * deltaTime;
         //计算火焰萌动火焰的火苗
         var apower = CFireSpped * deltaTime;
-        var var = maxCost * 0.032f;
-        var last = grid.RemoveGasMatter("氧气", var);
+        var needO2 = maxCost * 0.032f;
+        var last = grid.RemoveGasMatter("氧气", needO2);
         if (last > 0)
         {
             for (int _offx = -1; _offx <= 1 && last != 0; _offx++)
@@ -69,15 +69,15 @@ class GouHuo : SceneObject
         }
         if (last == 0)//氧气充足
         {
-            var props = var * 4.4f / 3.2f;
+            var props = needO2 * 4.4f / 3.2f;
             _totaleryanghuatan += props;
             grid.AddMatter(new Matter() { currentMatterState = Matter.MatterState.Gas, Mass = props, matterType = MatterTypeConfig.AllMatters["二氧化碳"],  Temperature = _temperature });
             AddEnegy(apower * Creliang);
         }
-        else if (last < var / 2)//氧气略有不足
+        else if (last < needO2 / 2)//氧气略有不足
         {
             //氧气按照化学方程式算
-            var xiaohao = var - last;
+            var xiaohao = needO2 - last;
             //那么会有多少燃料燃烧
             var realf = 2 * apower - 2 * xiaohao/0.032f;
             var other = apower - realf;
@@ -85,15 +85,15 @@ class GouHuo : SceneObject
             grid.AddMatter(new Matter() { currentMatterState = Matter.MatterState.Gas, Mass = other*0.044f, matterType = MatterTypeConfig.AllMatters["二氧化碳"],  Temperature = _temperature });
             AddEnegy(Creliang*0.5f* realf + Creliang * other);
         }
-        else if(last > var/2)//氧气严重不足
+        else if(last > needO2/2)//氧气严重不足
         {
-            var xiaohao = var - last;
+            var xiaohao = needO2 - last;
             var usem = xiaohao / 0.032f;
             var yym = usem *2;
             grid.AddMatter(new Matter() { currentMatterState = Matter.MatterState.Gas, Mass = yym*0.028f, matterType = MatterTypeConfig.AllMatters["一氧化碳"],  Temperature = _temperature });
             AddEnegy(Creliang * 0.5f * yym);
         }
-        power = 1 - last / var;
+        power = 1 - last / needO2;
         UpdateFireView();
         UpdatePowerState();
     }

@@ -419,10 +419,10 @@ public class Scene
 
 
 
-        float deleteTime = aenergychange/((a.AverageSpecificHeat+b.AverageSpecificHeat)*Mathf.Min(a.TotalMass,b.TotalMass));
+        float deltaTemperature = aenergychange/((a.AverageSpecificHeat+b.AverageSpecificHeat)*Mathf.Min(a.TotalMass,b.TotalMass));
 
 
-        int timess = (int) (deleteTime / c *10);
+        int timess = (int) (deltaTemperature / c *10);
         if (timess < 0)
             timess = -timess;
         if (timess <= 1)
