@@ -5,7 +5,7 @@ using MyMathHelp;
 using UnityEngine;
 using Xunit;
 
-// The rules under the jobs: the energy-temperature curves, matters, cells, gas laws and the simulation.
+// The rules the game rests on: the energy-temperature curves, matters, cells, gas laws and the simulation.
 public class RuleTests
 {
     static List<MultiSegmentFunction.Segment> Line(params float[] xy)

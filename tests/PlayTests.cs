@@ -6,8 +6,8 @@ using Xunit;
 // The engine stand-in is one world: the tests take turns in it.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/GAME.md, through scene 0 as Game/ builds and plays it.
-public class JobTests
+// One test for each thing the game does, played through scene 0 as Game/ builds it.
+public class PlayTests
 {
     static MainGame Main { get { return MainGame.Instance; } }
     static Actor Player { get { return Main.themainController; } }
